@@ -53,6 +53,9 @@ namespace LogManagerNameSpace
                         Directory.CreateDirectory(logDir);
                 }
                 var logFilePath = logDir + @"\PanelLog_" + Environment.UserName + ".txt";                
+                // Appends to the earlier entries. Where the folder could not be made, this
+                // throws and the entries go to the event channel alone.
+                sw = new StreamWriter(logFilePath, true);
             }
             catch (Exception ex)
             {

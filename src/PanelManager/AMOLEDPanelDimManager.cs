@@ -7,7 +7,6 @@ using Windows.Graphics.Imaging;
 using Windows.Storage;
 using Windows.Storage.Streams;
 using Microsoft.Win32;
-using Windows.Media.Core;
 using Windows.Media.FaceAnalysis;
 using System.Threading;
 

@@ -51,6 +51,10 @@ namespace PanelManager
         {
             try
             {
+                // Repeats every second until OnALSInitTimedEvent finds a light sensor.
+                ALSInitTimer = new System.Timers.Timer(1000);
+                ALSInitTimer.Elapsed += OnALSInitTimedEvent;
+                ALSInitTimer.Start();
                 string PSR_REG_KEY = "SOFTWARE\\Quavilor\\QuavilorSettings";
                 // PROCESSOR_ARCHITEW6432 is defined only for a 32-bit process on 64-bit Windows;
                 // in that case the 64-bit view is opened.

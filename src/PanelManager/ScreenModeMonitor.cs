@@ -132,6 +132,30 @@ namespace PanelManager
 
         public void Stop()
         {
+            try
+            {
+                LogManager.Instance.Log("ScreenModeMonitor Stop");
+                // The waits are unregistered before their handles are closed, as in the callbacks.
+                if (waitHandle != null)
+                {
+                    waitHandle.Unregister(wait);
+                    waitHandle = null;
+                    wait.Close();
+                    wait = null;
+                }
+                if (waitHandleProcess != null)
+                {
+                    ReleaseProcessWait();
+                }
+                if (foregroundRegKey != null)
+                {
+                    foregroundRegKey.Close();
+                }
+            }
+            catch (Exception ex)
+            {
+                LogManager.Instance.Log("ScreenModeMonitor Stop ex = " + ex.Message);
+            }
         }
 
         private void WatchRegistry()
@@ -227,6 +251,7 @@ namespace PanelManager
                         // The cached profile is updated last, so if the controller throws, the
                         // next foreground change tries again.
                         CurrentColorProfile = (int)findCPApp.ColorProfile;
+                        SetTerminatedCallback(processID);
                     }
                     else // Process 명으로 찾지 못했다면, 캡션명으로 색상 프로파일 변경.
                     {
@@ -252,6 +277,7 @@ namespace PanelManager
 
                                 screenModeController.SetColorProfile((int)findCPApp.ColorProfile);
                                 CurrentColorProfile = (int)findCPApp.ColorProfile;
+                                SetTerminatedCallback(processID);
                                 return;
                             }
                         }
@@ -333,6 +359,19 @@ namespace PanelManager
             }
         }
 
+        /// <summary>
+        /// Unregisters the wait on a reading app's exit. waitProcess owns hProcess, so closing it
+        /// closes the process handle once, and hProcess is only zeroed.
+        /// </summary>
+        private void ReleaseProcessWait()
+        {
+            waitHandleProcess.Unregister(null);
+            waitHandleProcess = null;
+            waitProcess.Close();
+            waitProcess = null;
+            hProcess = IntPtr.Zero;
+        }
+
 #region "CallBack"
         private void TerminatedCallback(object state, bool timedOut)
         {
@@ -343,19 +382,7 @@ namespace PanelManager
                     LogManager.Instance.Log("ScreenModeMonitor - TerminatedCallback - state = " + state.ToString());
                 }
 
-                // unregister  wait and close handles, and dispose already registered wait.
-                waitHandle.Unregister(wait);
-                waitHandle = null;
-                wait.Close();
-                wait.Dispose();
-                wait = null;
-
-                // Zeroed after closing, so the shared handle is never closed twice.
-                if (hProcess != IntPtr.Zero)
-                {
-                    CloseHandle(hProcess);
-                    hProcess = IntPtr.Zero;
-                }
+                ReleaseProcessWait();
 
                 WindowsSystemHook.SetForegroundProfile();
             }
