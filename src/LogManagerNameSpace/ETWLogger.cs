@@ -176,8 +176,10 @@ namespace LogManagerNameSpace
 
         public void Dispose()
         {
-            // The shared instance keeps a reference to this disposed channel.
+            // The shared instance is dropped with its channel, so the next use of Instance opens a
+            // new one.
             this.channel.Dispose();
+            _instance = null;
         }
     }
 

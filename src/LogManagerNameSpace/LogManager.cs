@@ -42,6 +42,7 @@ namespace LogManagerNameSpace
                 if (registryKey != null)
                 {
                     localAppDataPath = registryKey.GetValue("Local AppData") as string;
+                    registryKey.Close();
                 }
 
                 var logDir = localAppDataPath + @"\PanelManager";

@@ -213,6 +213,14 @@ namespace PanelManager
                 else
                 {
                     IsMonitorOn = false;
+                    // StopTimer only clears the dimmed flag, so a dimmed panel is restored first.
+                    if (true == bDimming)
+                    {
+                        try { SECDisplayExternalDll.PanelDimming(false); }
+                        catch (Exception ex) {
+                            LogManager.Instance.Log("PanelDimManager IsMonitorOnChanged - Dimming Off exception : " + ex.Message);
+                        };
+                    }
                     StopTimer();
                 }
             }
@@ -391,7 +399,8 @@ namespace PanelManager
                     LogManager.Instance.Log("PanelDimManager - Get dimming interval time value exception ex.message = " + ex.Message);
                     NewIntervalTime = 60000;
                 }
-                if (NewIntervalTime != DimmingIntervalTime)
+                // The stored interval is 10 s short, so the new value is compared the same way.
+                if (NewIntervalTime - 10000 != DimmingIntervalTime)
                 {
                     // A new interval is ignored while the panel is dimmed, and the old one stays
                     // in effect.
@@ -650,25 +659,33 @@ namespace PanelManager
                     LogManager.Instance.Log("PanelDimManager - FrontCameraFaceDetect - folder = " + appDirectory);
                     var folder = await StorageFolder.GetFolderFromPathAsync(appDirectory);
                     LogManager.Instance.Log("PanelDimManager - FrontCameraFaceDetect - folder - creaeted ");
-                    // The temporary file is replaced if it exists and deleted once decoded.
+                    // The temporary file is replaced if it exists and deleted in the finally below.
                     var file = await folder.CreateFileAsync("PreviewFrame.jpg", CreationCollisionOption.ReplaceExisting);
                     var stream = await file.OpenAsync(FileAccessMode.ReadWrite);
-                    var imgEncoder = await BitmapEncoder.CreateAsync(BitmapEncoder.JpegEncoderId, stream);
-                    imgEncoder.SetSoftwareBitmap(photo.Frame.SoftwareBitmap);
-                    imgEncoder.BitmapTransform.Rotation = PhotoRotationLookup(orientation);
-                    await imgEncoder.FlushAsync();
-                    await stream.FlushAsync();
-                    // The stream is rewound so the decoder reads the JPEG just written from its
-                    // start.
-                    stream.Seek(0);
-                    var decoder = await Windows.Graphics.Imaging.BitmapDecoder.CreateAsync(BitmapDecoder.JpegDecoderId, stream);
-                    var temp = await decoder.GetSoftwareBitmapAsync(BitmapPixelFormat.Bgra8, BitmapAlphaMode.Ignore);
-                    softBmp = Windows.Graphics.Imaging.SoftwareBitmap.Convert(temp, BitmapPixelFormat.Nv12);
-                    stream.Dispose();
-                    stream = null;
-                    await file.DeleteAsync();
-                    file = null;
-                    stream = null;
+                    // The finally closes the stream and deletes the file also when encoding or
+                    // decoding throws, for example with no photo.
+                    try
+                    {
+                        var imgEncoder = await BitmapEncoder.CreateAsync(BitmapEncoder.JpegEncoderId, stream);
+                        imgEncoder.SetSoftwareBitmap(photo.Frame.SoftwareBitmap);
+                        imgEncoder.BitmapTransform.Rotation = PhotoRotationLookup(orientation);
+                        await imgEncoder.FlushAsync();
+                        await stream.FlushAsync();
+                        // The stream is rewound so the decoder reads the JPEG just written from its
+                        // start.
+                        stream.Seek(0);
+                        var decoder = await Windows.Graphics.Imaging.BitmapDecoder.CreateAsync(BitmapDecoder.JpegDecoderId, stream);
+                        var temp = await decoder.GetSoftwareBitmapAsync(BitmapPixelFormat.Bgra8, BitmapAlphaMode.Ignore);
+                        softBmp = Windows.Graphics.Imaging.SoftwareBitmap.Convert(temp, BitmapPixelFormat.Nv12);
+                    }
+                    finally
+                    {
+                        stream.Dispose();
+                        stream = null;
+                        await file.DeleteAsync();
+                        file = null;
+                        stream = null;
+                    }
                 }
                 else
                 {

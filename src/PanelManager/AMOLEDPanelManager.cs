@@ -56,9 +56,9 @@ namespace PanelManager
                 ALSInitTimer.Elapsed += OnALSInitTimedEvent;
                 ALSInitTimer.Start();
                 string PSR_REG_KEY = "SOFTWARE\\Quavilor\\QuavilorSettings";
-                // PROCESSOR_ARCHITEW6432 is defined only for a 32-bit process on 64-bit Windows;
-                // in that case the 64-bit view is opened.
-                bool bIs64BitProcess = !String.IsNullOrEmpty(Environment.GetEnvironmentVariable("PROCESSOR_ARCHITEW6432"));
+                // PROCESSOR_ARCHITEW6432 is defined only for a 32-bit process on 64-bit Windows, so
+                // the 64-bit view is opened there as well as in a 64-bit process.
+                bool bIs64BitProcess = Environment.Is64BitProcess || !String.IsNullOrEmpty(Environment.GetEnvironmentVariable("PROCESSOR_ARCHITEW6432"));
                 LocalMachineKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, bIs64BitProcess ? RegistryView.Registry64 : RegistryView.Registry32);
 
                 PSREnableRegKey = LocalMachineKey.OpenSubKey(PSR_REG_KEY);
@@ -170,12 +170,13 @@ namespace PanelManager
 
                     currentPSREnable = PSREnableValue;
                 }
-                SetPSRChangedNotyfy();
             }
             catch (Exception ex)
             {
                 LogManagerNameSpace.LogManager.Instance.Log("PanelManager - PSREnableChangedCallback Exception = " + ex.Message);
             }
+            // Re-armed also after a value that fails to read, or later changes go unnoticed.
+            SetPSRChangedNotyfy();
         }
 
         private void ALSChanged(LightSensor sender, LightSensorReadingChangedEventArgs args)
@@ -281,18 +282,18 @@ namespace PanelManager
             SelectQuery query = new
                    SelectQuery("WmiMonitorBrightness");
 
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, query);
-
-            ManagementObjectCollection objectCollection = searcher.Get();
-            byte currentBrightness = 0;
-            foreach (ManagementObject mo in objectCollection)
+            // The using blocks dispose the searcher and the results also when the query throws.
+            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, query))
+            using (ManagementObjectCollection objectCollection = searcher.Get())
             {
-                currentBrightness = (byte)mo.GetPropertyValue("CurrentBrightness");
-                break;
+                byte currentBrightness = 0;
+                foreach (ManagementObject mo in objectCollection)
+                {
+                    currentBrightness = (byte)mo.GetPropertyValue("CurrentBrightness");
+                    break;
+                }
+                return currentBrightness;
             }
-            objectCollection.Dispose();
-            searcher.Dispose();
-            return currentBrightness;
         }
 
         /// <summary>

@@ -65,6 +65,7 @@ namespace PanelManager
                 else if (rk != null)
                 {
                     string imageState = (String)rk.GetValue("ImageState");
+                    rk.Close();
 
                     LogManagerNameSpace.LogManager.Instance.Log("StartAgent - Dimtimer_Elapsed - ImageState = " + imageState);
 

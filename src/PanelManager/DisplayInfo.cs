@@ -12,6 +12,7 @@ namespace PanelManager
         #region API
 
         public const int ERROR_SUCCESS = 0;
+        public const int ERROR_INSUFFICIENT_BUFFER = 122;
 
         //Determines the size of the buffers that we need to allocate to retrieve all possible
         // paths and mode information.
@@ -108,6 +109,9 @@ namespace PanelManager
             // Pass the same flag as the size query. Both counts are updated to the number of
             // entries actually written, and the loops below use those updated counts.
             result = QueryDisplayConfig(QUERY_DEVICE_CONFIG_FLAGS.QDC_ONLY_ACTIVE_PATHS, ref pathCount, pathArray, ref modeCount, modeArray, IntPtr.Zero);
+            // The configuration changed after the size query, so the lookup starts over.
+            if (result == ERROR_INSUFFICIENT_BUFFER)
+                return GetInternalDisplayInfo();
             if (result != ERROR_SUCCESS)
             {
                 throw new Win32Exception(result);
@@ -115,9 +119,11 @@ namespace PanelManager
 
             // Counts the target modes seen so far and is used as an index into Screen.AllScreens,
             // so target modes must come in the same order as AllScreens. Example: modes source,
-            // target(HDMI), source, target(internal) leave 1, which selects AllScreens[1]. It
-            // stays -1 only when there is no target mode, and then null is returned.
+            // target(HDMI), source, target(internal) leave 1, which selects AllScreens[1]. When
+            // no target mode is internal, null is returned. In a duplicate mode several targets
+            // show one screen, so the count is kept within the screen list.
             int internalScreenCnt = -1;
+            bool bInternalFound = false;
             for (int i = 0; i < modeCount; i++)
             {
                 if (modeArray[i].infoType == DISPLAYCONFIG_MODE_INFO_TYPE.DISPLAYCONFIG_MODE_INFO_TYPE_TARGET)
@@ -127,17 +133,18 @@ namespace PanelManager
                     DISPLAYCONFIG_VIDEO_OUTPUT_TECHNOLOGY targetTechnology = GetDisplayConnectionType(modeArray[i].adapterId, modeArray[i].id);
                     if (DISPLAYCONFIG_VIDEO_OUTPUT_TECHNOLOGY.DISPLAYCONFIG_OUTPUT_TECHNOLOGY_INTERNAL == targetTechnology)
                     {
+                        bInternalFound = true;
                         break;
                     }
                 }
             }
 
-            if (-1 == internalScreenCnt)
+            if (-1 == internalScreenCnt || !bInternalFound)
             {
                 return null;
             }
 
-            return screenList[internalScreenCnt];
+            return screenList[Math.Min(internalScreenCnt, screenList.Length - 1)];
         }
 
         // 현재 내장화면의 회전정보를 알아옴
@@ -160,6 +167,8 @@ namespace PanelManager
             DISPLAYCONFIG_PATH_INFO[] pathArray = new DISPLAYCONFIG_PATH_INFO[pathCount];
             DISPLAYCONFIG_MODE_INFO[] modeArray = new DISPLAYCONFIG_MODE_INFO[modeCount];
             result = QueryDisplayConfig(QUERY_DEVICE_CONFIG_FLAGS.QDC_ONLY_ACTIVE_PATHS, ref pathCount, pathArray, ref modeCount, modeArray, IntPtr.Zero);
+            if (result == ERROR_INSUFFICIENT_BUFFER)
+                return GetInternalDisplayRotation();
             if (result != ERROR_SUCCESS)
             {
                 throw new Win32Exception(result);

@@ -11,7 +11,7 @@ namespace PanelManager
         private static extern IntPtr CreateFile(string filename, IO.FileAccess access, IO.FileShare sharing, IntPtr SecurityAttributes, IO.FileMode mode, IO.FileOptions options, IntPtr template);
 
         [DllImport("kernel32.dll", SetLastError = true)]
-        private static extern bool DeviceIoControl(System.IntPtr device, uint ctlcode, ref byte inbuffer, int inbuffersize, IntPtr outbuffer, int outbufferSize, IntPtr bytesreturned, IntPtr overlapped);
+        private static extern bool DeviceIoControl(System.IntPtr device, uint ctlcode, ref byte inbuffer, int inbuffersize, IntPtr outbuffer, int outbufferSize, out uint bytesreturned, IntPtr overlapped);
 
         [DllImport("kernel32.dll")]
 
@@ -40,8 +40,9 @@ namespace PanelManager
             try
             {
                 // Sends exactly one input byte and asks for no output. A driver failure comes back
-                // as false, not as an exception.
-                return DeviceIoControl(hdl, controlCode, ref data, 1, IntPtr.Zero, 0, IntPtr.Zero, IntPtr.Zero);
+                // as false, not as an exception. A synchronous call needs the bytes-returned count.
+                uint bytesReturned;
+                return DeviceIoControl(hdl, controlCode, ref data, 1, IntPtr.Zero, 0, out bytesReturned, IntPtr.Zero);
             }
             catch (Exception ex)
             {

@@ -50,10 +50,10 @@ namespace PanelManager
                     GfxPSREnable(bEnable);
                     LogManagerNameSpace.LogManager.Instance.Log("IntelGfxExtendHelper - GfxPSREnable = " + bEnable.ToString());
                 }
-                catch (ExternalException ex)
+                catch (Exception ex)
                 {
-                    // Only ExternalException is caught here; the failure is logged and nothing is
-                    // retried.
+                    // A missing DLL or export is caught here too; the failure is logged and nothing
+                    // is retried.
                     LogManagerNameSpace.LogManager.Instance.Log("IntelGfxExtendHelper - Not support Intel common user interface");
                     LogManagerNameSpace.LogManager.Instance.Log("IntelGfxExtendHelper - GfxPSREnable Exception = " + ex.Message);
                 }
@@ -71,7 +71,7 @@ namespace PanelManager
                     GfxSetBrightness(bkl, bSetHBM);
                     LogManagerNameSpace.LogManager.Instance.Log("IntelGfxExtendHelper - SetBrightness level = " + bkl + " HBMEnable = " + bSetHBM.ToString());
                 }
-                catch (ExternalException ex)
+                catch (Exception ex)
                 {
                     LogManagerNameSpace.LogManager.Instance.Log("IntelGfxExtendHelper - Not support Intel common user interface");
                     LogManagerNameSpace.LogManager.Instance.Log("IntelGfxExtendHelper - GfxSetBrightness Exception = " + ex.Message);
@@ -89,7 +89,7 @@ namespace PanelManager
                     GfxSetmDNIe(ColorProfile);
                     LogManagerNameSpace.LogManager.Instance.Log("IntelGfxExtendHelper - GfxSetmDNIe = " + ColorProfile);
                 }
-                catch (ExternalException ex)
+                catch (Exception ex)
                 {
                     LogManagerNameSpace.LogManager.Instance.Log("IntelGfxExtendHelper - Not support Intel common user interface");
                     LogManagerNameSpace.LogManager.Instance.Log("IntelGfxExtendHelper - GfxSetmDNIe Exception = " + ex.Message);

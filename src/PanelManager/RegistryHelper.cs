@@ -42,11 +42,15 @@ namespace PanelManager
                 {
                     rKey = key.CreateSubKey(regPath);
                 }
-                rKey.SetValue(regName, regValue, regValueKind);
+                // The using closes the key also when a write throws.
+                using (rKey)
+                {
+                    rKey.SetValue(regName, regValue, regValueKind);
 
-                // Flush writes the key's changes to disk before Close returns.
-                rKey.Flush();
-                rKey.Close();
+                    // Flush writes the key's changes to disk before Close returns.
+                    rKey.Flush();
+                    rKey.Close();
+                }
                 return true;
             }
             catch (Exception ex)
@@ -79,11 +83,14 @@ namespace PanelManager
                 }
                 // An absent name yields a boxed -1, while null means the read itself failed.
                 // Callers must tell these apart.
-                var result = rKey.GetValue(regName, -1);
+                using (rKey)
+                {
+                    var result = rKey.GetValue(regName, -1);
 
-                rKey.Close();
+                    rKey.Close();
 
-                return result;
+                    return result;
+                }
             }
             catch (Exception ex)
             {
@@ -110,12 +117,15 @@ namespace PanelManager
                     rKey = key.CreateSubKey(regPath);
                 }
                 // An absent name gives an empty string. A non-string value makes the cast throw,
-                // and the method returns null.
-                string result = (string)rKey.GetValue(regName, "");
+                // and the method returns null; the key is closed on both paths.
+                using (rKey)
+                {
+                    string result = (string)rKey.GetValue(regName, "");
 
-                rKey.Close();
+                    rKey.Close();
 
-                return result;
+                    return result;
+                }
             }
             catch (Exception ex)
             {
@@ -135,9 +145,11 @@ namespace PanelManager
             try
             {
                 RegistryKey key = RegistryKey.OpenBaseKey(regHive, Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32);
-                RegistryKey rkey = key.OpenSubKey(regPath);
-                // True only when the key opens for reading; no key is created here.
-                return rkey != null;
+                using (RegistryKey rkey = key.OpenSubKey(regPath))
+                {
+                    // True only when the key opens for reading; no key is created here.
+                    return rkey != null;
+                }
             }
             catch (Exception ex)
             {

@@ -42,22 +42,22 @@ namespace PanelManager
         {
             ManagementScope scope = new ManagementScope("root\\WMI");
             SelectQuery query = new SelectQuery("WmiMonitorBrightness");
-            ManagementObjectSearcher mos = new ManagementObjectSearcher(scope, query);
-            ManagementObjectCollection moc = mos.Get();
-            // Stays 0 when no monitor reports brightness, so 0 is then returned.
-            byte curBrightness = 0;
-
-            foreach (ManagementObject o in moc)
+            using (ManagementObjectSearcher mos = new ManagementObjectSearcher(scope, query))
+            using (ManagementObjectCollection moc = mos.Get())
             {
-                curBrightness = (byte)o.GetPropertyValue("CurrentBrightness");
-                LogManager.Instance.Log("PanelDimManager - GetBrightness level =" + (UInt32)curBrightness);
+                // Stays 0 when no monitor reports brightness, so 0 is then returned.
+                byte curBrightness = 0;
 
-                break; //only work on the first object
+                foreach (ManagementObject o in moc)
+                {
+                    curBrightness = (byte)o.GetPropertyValue("CurrentBrightness");
+                    LogManager.Instance.Log("PanelDimManager - GetBrightness level =" + (UInt32)curBrightness);
+
+                    break; //only work on the first object
+                }
+
+                return (int)curBrightness;
             }
-            moc.Dispose();
-            mos.Dispose();
-
-            return (int)curBrightness;
         }
 
         static public bool SPanelDimming(bool bDimming)

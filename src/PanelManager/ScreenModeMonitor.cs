@@ -215,8 +215,10 @@ namespace PanelManager
             }
             catch (Exception ex)
             {
-                // Keeps the key watched when reading or applying the value throws.
-                WatchRegistry();
+                // Keeps the key watched when the throw came before the watch was re-armed above;
+                // a second registration would leave the first one behind.
+                if (waitHandle == null)
+                    WatchRegistry();
                 LogManager.Instance.Log("ScreenModeMonitor RegChangedCallback ex = " + ex.Message);
             }
         }
@@ -333,11 +335,11 @@ namespace PanelManager
                 }
 
                 // A process handle becomes signalled when the process exits, so wrapping it in the
-                // event makes the wait fire on exit.
-                waitProcess = new ManualResetEvent(false)
-                {
-                    Handle = hProcess
-                };
+                // event makes the wait fire on exit. The event's own handle is closed before the
+                // process handle takes its place.
+                waitProcess = new ManualResetEvent(false);
+                waitProcess.SafeWaitHandle.Close();
+                waitProcess.Handle = hProcess;
 
                 // Once a process has exited, its handle stays signalled, so a single execution is
                 // enough.
