@@ -139,7 +139,7 @@ namespace PanelManager
                 }
             }
 
-            if (-1 == internalScreenCnt || !bInternalFound)
+            if (!bInternalFound)
             {
                 return null;
             }

@@ -47,9 +47,8 @@ namespace PanelManager
                 {
                     rKey.SetValue(regName, regValue, regValueKind);
 
-                    // Flush writes the key's changes to disk before Close returns.
+                    // Flush writes the key's changes to disk before the key is closed.
                     rKey.Flush();
-                    rKey.Close();
                 }
                 return true;
             }
@@ -87,8 +86,6 @@ namespace PanelManager
                 {
                     var result = rKey.GetValue(regName, -1);
 
-                    rKey.Close();
-
                     return result;
                 }
             }
@@ -121,8 +118,6 @@ namespace PanelManager
                 using (rKey)
                 {
                     string result = (string)rKey.GetValue(regName, "");
-
-                    rKey.Close();
 
                     return result;
                 }

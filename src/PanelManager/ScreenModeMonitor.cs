@@ -83,9 +83,6 @@ namespace PanelManager
         private RegisteredWaitHandle waitHandleProcess;
         private ManualResetEvent waitProcess;
 
-        [DllImport("KERNEL32.DLL", EntryPoint = "CloseHandle", SetLastError = true, CharSet = CharSet.Auto)]
-        static extern bool CloseHandle(IntPtr hHandle);
-
         public ScreenModeMonitor()
         {
             screenModeController = new ScreenModeController();
