@@ -24,7 +24,7 @@ namespace PanelManager
         /// </summary>
         public uint CTL_CODE(uint DeviceType, uint Function, uint Method, uint Access)
         {
-            return (uint)(((DeviceType) << 16) | (Access << 14) | (Function << 2) | (uint)Method);
+            return (DeviceType << 16) | (Access << 14) | (Function << 2) | Method;
         }
 
         public bool SendData(string devicePath, uint controlCode, byte data)
@@ -35,7 +35,7 @@ namespace PanelManager
             // CreateFile returns INVALID_HANDLE_VALUE (-1) on failure, not zero.
             if (hdl == (IntPtr)(-1))
             {
-                throw new Exception(string.Format("CreateFile error"));
+                throw new Exception("CreateFile error");
             }
             try
             {

@@ -84,9 +84,7 @@ namespace PanelManager
                 // Callers must tell these apart.
                 using (rKey)
                 {
-                    var result = rKey.GetValue(regName, -1);
-
-                    return result;
+                    return rKey.GetValue(regName, -1);
                 }
             }
             catch (Exception ex)
@@ -117,9 +115,7 @@ namespace PanelManager
                 // and the method returns null; the key is closed on both paths.
                 using (rKey)
                 {
-                    string result = (string)rKey.GetValue(regName, "");
-
-                    return result;
+                    return (string)rKey.GetValue(regName, "");
                 }
             }
             catch (Exception ex)

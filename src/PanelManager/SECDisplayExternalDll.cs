@@ -51,12 +51,12 @@ namespace PanelManager
                 foreach (ManagementObject o in moc)
                 {
                     curBrightness = (byte)o.GetPropertyValue("CurrentBrightness");
-                    LogManager.Instance.Log("PanelDimManager - GetBrightness level =" + (UInt32)curBrightness);
+                    LogManager.Instance.Log("PanelDimManager - GetBrightness level =" + curBrightness);
 
                     break; //only work on the first object
                 }
 
-                return (int)curBrightness;
+                return curBrightness;
             }
         }
 

@@ -31,9 +31,7 @@ namespace PanelManager
                 uint controlCode = ioControlHelper.CTL_CODE(0x8486, 0x10, 0, 0);
                 // The result is false either when the driver rejects the byte or when an exception
                 // has been logged.
-                bool result = ioControlHelper.SendData(devicePath_ACPI, controlCode, data);
-
-                isSuccess = result;
+                isSuccess = ioControlHelper.SendData(devicePath_ACPI, controlCode, data);
             }
             catch (Exception ex)
             {

@@ -118,8 +118,7 @@ namespace PanelManager
                 // SetScreenMode also reaches the callback.
                 WatchRegistry();
 
-                int screenMode = GetScreenMode();
-                SetScreenMode(screenMode);
+                SetScreenMode(GetScreenMode());
             }
             catch (Exception ex)
             {
@@ -431,7 +430,6 @@ namespace PanelManager
         /// </summary>
         public bool SetScreenMode(int screenMode)
         {
-            bool result = true;
             // Set before the try, so the adaptive-mode gate in SetColorProfile follows the
             // requested mode even if applying it fails.
             CurrentScreenMode = screenMode;
@@ -460,7 +458,7 @@ namespace PanelManager
                 LogManager.Instance.Log("ScreenModeMonitor SetScreenMode ex = " + ex.Message);
             }
 
-            return result;
+            return true;
         }
     }
 }
