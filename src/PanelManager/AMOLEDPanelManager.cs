@@ -58,8 +58,8 @@ namespace PanelManager
                 string PSR_REG_KEY = "SOFTWARE\\Quavilor\\QuavilorSettings";
                 // PROCESSOR_ARCHITEW6432 is defined only for a 32-bit process on 64-bit Windows, so
                 // the 64-bit view is opened there as well as in a 64-bit process.
-                bool bIs64BitProcess = Environment.Is64BitProcess || !String.IsNullOrEmpty(Environment.GetEnvironmentVariable("PROCESSOR_ARCHITEW6432"));
-                LocalMachineKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, bIs64BitProcess ? RegistryView.Registry64 : RegistryView.Registry32);
+                bool bIs64BitWindows = Environment.Is64BitProcess || !String.IsNullOrEmpty(Environment.GetEnvironmentVariable("PROCESSOR_ARCHITEW6432"));
+                LocalMachineKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, bIs64BitWindows ? RegistryView.Registry64 : RegistryView.Registry32);
 
                 PSREnableRegKey = LocalMachineKey.OpenSubKey(PSR_REG_KEY);
                 if (PSREnableRegKey == null)

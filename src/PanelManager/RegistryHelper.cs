@@ -23,17 +23,17 @@ namespace PanelManager
         /// <summary>
         /// Set Resgistry Value
         /// </summary>
-        /// <param name="regKey">Reg key</param>
+        /// <param name="regHive">Reg hive name</param>
         /// <param name="regName">Reg name</param>
         /// <param name="regValue">Reg value</param>
         /// <param name="regValueKind">Reg value kind</param>
         /// <param name="regPath">Reg path</param>
         /// <returns></returns>
-        public static bool SetValue(RegistryHive regKey, string regName, object regValue, RegistryValueKind regValueKind, string regPath = RP_Base)
+        public static bool SetValue(RegistryHive regHive, string regName, object regValue, RegistryValueKind regValueKind, string regPath = RP_Base)
         {
             try
             {
-                RegistryKey key = RegistryKey.OpenBaseKey(regKey, Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32);
+                RegistryKey key = RegistryKey.OpenBaseKey(regHive, Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32);
                 // Opened writable. A missing key is created, and CreateSubKey returns a writable
                 // key.
                 RegistryKey rKey = key.OpenSubKey(regPath, true);
@@ -64,15 +64,15 @@ namespace PanelManager
         /// <summary>
         /// Get Registry value with type object
         /// </summary>
-        /// <param name="regKey">Reg key</param>
+        /// <param name="regHive">Reg hive name</param>
         /// <param name="regName">Reg name</param>
         /// <param name="regPath">Reg path</param>
         /// <returns></returns>
-        public static object GetValue(RegistryHive regKey, string regName, string regPath = RP_Base)
+        public static object GetValue(RegistryHive regHive, string regName, string regPath = RP_Base)
         {
             try
             {
-                RegistryKey key = RegistryKey.OpenBaseKey(regKey, Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32);
+                RegistryKey key = RegistryKey.OpenBaseKey(regHive, Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32);
                 RegistryKey rKey = key.OpenSubKey(regPath);
                 // Even a read creates a missing key, so it can fail without write access and then
                 // return null.
@@ -97,15 +97,15 @@ namespace PanelManager
         /// <summary>
         /// Get Registry value with type string
         /// </summary>
-        /// <param name="regKey">Reg key</param>
+        /// <param name="regHive">Reg hive name</param>
         /// <param name="regName">Reg name</param>
         /// <param name="regPath">Reg path</param>
         /// <returns></returns>
-        public static string GetStringValue(RegistryHive regKey, string regName, string regPath = RP_Base)
+        public static string GetStringValue(RegistryHive regHive, string regName, string regPath = RP_Base)
         {
             try
             {
-                RegistryKey key = RegistryKey.OpenBaseKey(regKey, Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32);
+                RegistryKey key = RegistryKey.OpenBaseKey(regHive, Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32);
                 RegistryKey rKey = key.OpenSubKey(regPath);
                 if (rKey == null)
                 {

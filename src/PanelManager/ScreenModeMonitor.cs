@@ -44,7 +44,7 @@ namespace PanelManager
         public static int CurrentColorProfile;
         private RegisteredWaitHandle waitHandle;
         private ManualResetEvent wait;
-        private RegistryKey foregroundRegKey;
+        private RegistryKey settingsRegKey;
 
         public class CPApp
         {
@@ -106,12 +106,12 @@ namespace PanelManager
 
                 var hkcu = RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.CurrentUser, Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32);
                 // Read access includes the notify right that the change watch needs.
-                foregroundRegKey = hkcu.OpenSubKey(@"Quavilor\QuavilorSettings", false);
+                settingsRegKey = hkcu.OpenSubKey(@"Quavilor\QuavilorSettings", false);
 
-                if (foregroundRegKey == null)
+                if (settingsRegKey == null)
                 {
                     // The key has to exist before WatchRegistry can take its handle.
-                    foregroundRegKey = hkcu.CreateSubKey(@"Quavilor\QuavilorSettings");
+                    settingsRegKey = hkcu.CreateSubKey(@"Quavilor\QuavilorSettings");
                 }
 
                 // The watch is armed before the initial mode is applied, so the write made by
@@ -143,9 +143,9 @@ namespace PanelManager
                 {
                     ReleaseProcessWait();
                 }
-                if (foregroundRegKey != null)
+                if (settingsRegKey != null)
                 {
-                    foregroundRegKey.Close();
+                    settingsRegKey.Close();
                 }
             }
             catch (Exception ex)
@@ -160,7 +160,7 @@ namespace PanelManager
             {
                 wait = new ManualResetEvent(false);
                 // Subscribe to value change notifications on the "HKEY_CURRENT_USER\Quavilor\QuavilorSettings" key.
-                RegNotifyChangeKeyValue(foregroundRegKey.Handle.DangerousGetHandle(), false, 4, wait.Handle, true);
+                RegNotifyChangeKeyValue(settingsRegKey.Handle.DangerousGetHandle(), false, 4, wait.Handle, true);
                 // The asynchronous RegNotifyChangeKeyValue call signals the event only once per
                 // registration, and this wait also runs once, so every callback must call
                 // WatchRegistry again or later changes go unnoticed.
@@ -189,12 +189,12 @@ namespace PanelManager
                 // read still signals the new event.
                 WatchRegistry();
 
-                object colorProfile = foregroundRegKey.GetValue("ScreenMode");
-                if(colorProfile != null)
+                object screenModeValue = settingsRegKey.GetValue("ScreenMode");
+                if(screenModeValue != null)
                 {
                     // The cast only works for a DWORD value. Any other kind throws and ends in the
                     // catch below.
-                    int screenMode = (int)colorProfile;
+                    int screenMode = (int)screenModeValue;
                     // This service writes ColorProfile to the same key, which also fires this
                     // callback. Comparing only ScreenMode keeps those writes from resetting the
                     // profile to adaptive basic.
