@@ -321,6 +321,13 @@ namespace PanelManager
 
                 LogManager.Instance.Log("ScreenModeMonitor SetTerminatedCallback");
 
+                // A reading app still watched from an earlier switch is let go first, or its
+                // exit would release the new watch and its own handle would stay open.
+                if (waitHandleProcess != null)
+                {
+                    ReleaseProcessWait();
+                }
+
                 // MAXIMUM_ALLOWED asks for whatever access the caller may have. Waiting on the
                 // process needs the synchronize right to be among it.
                 hProcess = OpenProcess(ScreenModeMonitor.MAXIMUM_ALLOWED, false, processID);
