@@ -56,9 +56,9 @@ namespace PanelManager
                 ALSInitTimer.Elapsed += OnALSInitTimedEvent;
                 ALSInitTimer.Start();
                 string PSR_REG_KEY = "SOFTWARE\\Quavilor\\QuavilorSettings";
-                // PROCESSOR_ARCHITEW6432 is defined only for a 32-bit process on 64-bit Windows, so
-                // the 64-bit view is opened there as well as in a 64-bit process.
-                bool bIs64BitWindows = Environment.Is64BitProcess || !String.IsNullOrEmpty(Environment.GetEnvironmentVariable("PROCESSOR_ARCHITEW6432"));
+                // On 64-bit Windows the 64-bit view is opened, from a 32-bit process too, as
+                // RegistryHelper does.
+                bool bIs64BitWindows = Environment.Is64BitOperatingSystem;
                 LocalMachineKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, bIs64BitWindows ? RegistryView.Registry64 : RegistryView.Registry32);
 
                 PSREnableRegKey = LocalMachineKey.OpenSubKey(PSR_REG_KEY);
